@@ -154,7 +154,7 @@ namespace LanderApplication
             {
                 string item = arr[i];
                 temppath.Append(item);
-                if (!Directory.Exists(temppath.ToString()))
+                if (temppath.Length > 0 && !Directory.Exists(temppath.ToString()))
                 {
                     Directory.CreateDirectory(temppath.ToString());
                 }
