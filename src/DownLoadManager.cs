@@ -23,33 +23,34 @@ namespace LanderApplication
             List<DownloadFileInfo> list = new List<DownloadFileInfo>();
             try
             {
-                StreamReader sr = new StreamReader(path);
-                string lines;
-                while ((lines = sr.ReadLine()) != null)
+                using (StreamReader sr = new StreamReader(path))
                 {
-                    string[] param = lines.Split('=');
-                    if (!IsInsideSavePath(m_save_path, param[0]))
+                    string lines;
+                    while ((lines = sr.ReadLine()) != null)
                     {
-                        Log("GetDownLoadList skip path: " + param[0]);
-                        continue;
-                    }
-                    if (GetIsNeesDownLoadFile(m_save_path + param[0], param[1]))
-                    {
-                        list.Add(new DownloadFileInfo(param[0], param[1], long.Parse(param[2])));
-                        all_size += long.Parse(param[2]);
-                        Log("GetDownLoadList diff Md5: " + param[0]);
-                    }
-                    else
-                    {
-                        Log("GetDownLoadList same Md5:" + param[0]);
+                        string[] param = lines.Split('=');
+                        if (!IsInsideSavePath(m_save_path, param[0]))
+                        {
+                            Log("GetDownLoadList skip path: " + param[0]);
+                            continue;
+                        }
+                        if (GetIsNeesDownLoadFile(m_save_path + param[0], param[1]))
+                        {
+                            list.Add(new DownloadFileInfo(param[0], param[1], long.Parse(param[2])));
+                            all_size += long.Parse(param[2]);
+                            Log("GetDownLoadList diff Md5: " + param[0]);
+                        }
+                        else
+                        {
+                            Log("GetDownLoadList same Md5:" + param[0]);
+                        }
                     }
                 }
-                sr.Close();
             }
             catch (Exception e)
             {
-                Log("GetDownLoadList Retry :" + e.Message);
-                return GetDownLoadList(path, m_save_path, ref all_size);
+                Log("GetDownLoadList Failed :" + e.Message);
+                return null;
             }
             Log("GetDownLoadList Succeed");
             return list;
@@ -61,7 +62,7 @@ namespace LanderApplication
         {
             string s1 = "";
             try{
-                FileStream fileStream = new FileStream(filename, FileMode.Open);
+                FileStream fileStream = new FileStream(filename, FileMode.Open, FileAccess.Read);
                 MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
                 byte[] byteArray = md5.ComputeHash(fileStream);
                 fileStream.Close();
@@ -86,7 +87,7 @@ namespace LanderApplication
 
         public static string GetTimeStamp()
         {
-            return Convert.ToInt64((DateTime.Now - new System.DateTime(1970, 1, 1, 0, 0, 0, 0)).TotalSeconds).ToString();
+            return Convert.ToInt64((DateTime.UtcNow - new System.DateTime(1970, 1, 1, 0, 0, 0, 0)).TotalSeconds).ToString();
         }
 
         private static bool IsInsideSavePath(string savePath, string relativePath)

@@ -37,7 +37,7 @@ namespace LanderApplication
                     if (fs.Length < totalSize)
                     {
                         fs.Seek(fs.Length, SeekOrigin.Current);
-                        request.AddRange((int)fs.Length);
+                        request.AddRange(fs.Length);
                     }
                     else
                     {
@@ -104,9 +104,9 @@ namespace LanderApplication
                 }
                 return true;
             }
-            catch (WebException web)
+            catch (Exception e)
             {
-                DownLoadManager.Log("WebException:" + web.Message);
+                DownLoadManager.Log("DownLoad Exception:" + e.Message);
                 if (fs != null)
                 {
                     fs.Close();

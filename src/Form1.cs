@@ -78,6 +78,11 @@ namespace LanderApplication
             long all_size = 0;
             long done_size = 0;
             List<DownloadFileInfo> list = DownLoadManager.GetDownLoadList(m_save_path + m_list_name, m_save_path, ref all_size);
+            if (list == null)
+            {
+                OnDownloadDone(-1);
+                return;
+            }
             for (int i = 0; i < list.Count; i++)
             {
                 DownloadFileInfo info = list[i];

@@ -19,6 +19,9 @@ namespace LanderApplication.Tests
             List<DownloadFileInfo> list = DownLoadManager.GetDownLoadList(dir + "list.txt", dir, ref total);
             Assert.Equal("changed.txt", Assert.Single(list).path);
             Assert.Equal(10, total);
+
+            File.AppendAllText(dir + "list.txt", "broken\n");
+            Assert.Null(DownLoadManager.GetDownLoadList(dir + "list.txt", dir, ref total));
         }
 
         [Fact]
@@ -40,6 +43,7 @@ namespace LanderApplication.Tests
                 Assert.Equal(new[] { 3, -1 }, done);
             }
             Assert.False(new DownloadThread(new DownloadFileInfo(0)).DownLoad("http://127.0.0.1:1/list.txt", dir + "list.txt"));
+            Assert.False(new DownloadThread(new DownloadFileInfo(0)).DownLoad("http://127.0.0.1:1/list.txt", dir));
         }
 
         [Fact]
