@@ -34,7 +34,7 @@ namespace LanderApplication
                             Log("GetDownLoadList skip path: " + param[0]);
                             continue;
                         }
-                        if (GetIsNeesDownLoadFile(m_save_path + param[0], param[1]))
+                        if (GetIsNeedDownLoadFile(m_save_path + param[0], param[1]))
                         {
                             list.Add(new DownloadFileInfo(param[0], param[1], long.Parse(param[2])));
                             all_size += long.Parse(param[2]);
@@ -110,7 +110,7 @@ namespace LanderApplication
             }
         }
 
-        private static bool GetIsNeesDownLoadFile(string filePath,string md5)
+        private static bool GetIsNeedDownLoadFile(string filePath,string md5)
         {
             if (File.Exists(filePath))
             {
