@@ -17,7 +17,7 @@ namespace LanderApplication
         const long GBCount = 1073741824;
         const long TBCount = 1099511627776;
         private static bool isDebugLog = false;
-        public static List<DownloadFileInfo> GetDownLoadList(string path,string m_save_path,ref long all_size)
+        public static List<DownloadFileInfo> GetDownLoadList(string path,string save_path,ref long all_size)
         {
             Log("GetDownLoadList Start");
             List<DownloadFileInfo> list = new List<DownloadFileInfo>();
@@ -25,16 +25,16 @@ namespace LanderApplication
             {
                 using (StreamReader sr = new StreamReader(path))
                 {
-                    string lines;
-                    while ((lines = sr.ReadLine()) != null)
+                    string line;
+                    while ((line = sr.ReadLine()) != null)
                     {
-                        string[] param = lines.Split('=');
-                        if (!IsInsideSavePath(m_save_path, param[0]))
+                        string[] param = line.Split('=');
+                        if (!IsInsideSavePath(save_path, param[0]))
                         {
                             Log("GetDownLoadList skip path: " + param[0]);
                             continue;
                         }
-                        if (GetIsNeedDownLoadFile(m_save_path + param[0], param[1]))
+                        if (GetIsNeedDownLoadFile(save_path + param[0], param[1]))
                         {
                             list.Add(new DownloadFileInfo(param[0], param[1], long.Parse(param[2])));
                             all_size += long.Parse(param[2]);
