@@ -236,7 +236,7 @@ namespace LanderApplication
                 {
                     size = fs.Length;
                 }
-                const long maxRoom = 1024 * 1024 * 2;//大于2M清理
+                const long maxRoom = 2 * MBCount;//大于2M清理
                 if (size > maxRoom)
                 {
                     File.Delete(Path);

@@ -29,12 +29,11 @@ namespace LanderApplication
             {
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
                 request.ServicePoint.ConnectionLimit = Int32.MaxValue;
-                long totalSize = info.size;
                 request.Timeout = 3000;
                 if (File.Exists(filename))
                 {
                     fs = File.OpenWrite(filename);
-                    if (fs.Length < totalSize)
+                    if (fs.Length < info.size)
                     {
                         fs.Seek(fs.Length, SeekOrigin.Current);
                         request.AddRange(fs.Length);
